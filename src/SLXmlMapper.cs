@@ -3,7 +3,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
     using DocumentFormat.OpenXml;
     using DocumentFormat.OpenXml.Packaging;
     using DocumentFormat.OpenXml.Spreadsheet;
-    using SpreadsheetLight;
+    using global::SpreadsheetLight;
     using System;
     using System.Collections.Generic;
     using System.IO;
