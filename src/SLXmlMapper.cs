@@ -153,7 +153,8 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
         private void GenerateCustomXmlMappingsPart1Content(WorkbookPart part, CustomXmlMappingsPart customXmlMappingsPart1, string xsdFile, string rootElement,
             SLXmlMap xmlMap)
         {
-            var schemaContent = File.ReadAllText(xsdFile);
+            // The schema element alone: a file's XML declaration can't be part of an element.
+            var schemaContent = XElement.Load(xsdFile, LoadOptions.PreserveWhitespace).ToString(SaveOptions.DisableFormatting);
 
             // Need to read the contents of the XSD file
             MapInfo mapInfo1 = new MapInfo() { SelectionNamespaces = "" };

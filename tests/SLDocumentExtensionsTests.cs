@@ -10,7 +10,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
     using System.Linq;
     using Xunit;
 
-    public class SLDocumentExtensionsTests : IDisposable
+    public partial class SLDocumentExtensionsTests : IDisposable
     {
         private readonly string folder = Directory.CreateTempSubdirectory().FullName;
 
