@@ -58,9 +58,10 @@ namespace SpreadsheetLight
                 var type = cell.DataType?.Value ?? CellValues.Number;
                 if (type == CellValues.SharedString) text = strings[int.Parse(text)];
                 if (type != CellValues.Number && type != CellValues.Boolean) type = CellValues.InlineString;
+                string reference = cell.CellReference.Value;
                 int column = 0, i = 0;
-                for (; char.IsLetter(cell.CellReference.Value[i]); i++) column = column * 26 + cell.CellReference.Value[i] - 'A' + 1;
-                slws.Cells[(int.Parse(cell.CellReference.Value.Substring(i)), column)] = (type, text, 0);
+                for (; char.IsLetter(reference[i]); i++) column = column * 26 + reference[i] - 'A' + 1;
+                slws.Cells[(int.Parse(reference.Substring(i)), column)] = (type, text, 0);
             }
         }
 
@@ -162,10 +163,15 @@ namespace SpreadsheetLight
             part.Worksheet = worksheet;
             slws.XmlMappedCells?.AddXmlCells(part);
 
+            var numberFormats = new NumberingFormats();
             var cellFormats = new CellFormats(new CellFormat(), new CellFormat { NumberFormatId = 14, ApplyNumberFormat = true });
+            for (int i = 0; i < formats.Count; i++)
+            {
+                numberFormats.Append(new NumberingFormat { NumberFormatId = FirstCustomFormat + (uint)i, FormatCode = formats[i] });
+                cellFormats.Append(new CellFormat { NumberFormatId = FirstCustomFormat + (uint)i, ApplyNumberFormat = true });
+            }
             var stylesheet = new Stylesheet();
-            if (formats.Count > 0) stylesheet.Append(new NumberingFormats(formats.Select((f, i) => new NumberingFormat { NumberFormatId = FirstCustomFormat + (uint)i, FormatCode = f })));
-            for (int i = 0; i < formats.Count; i++) cellFormats.Append(new CellFormat { NumberFormatId = FirstCustomFormat + (uint)i, ApplyNumberFormat = true });
+            if (numberFormats.HasChildren) stylesheet.Append(numberFormats);
             stylesheet.Append(
                 new Fonts(new Font(new FontSize { Val = 11 }, new FontName { Val = "Calibri" })),
                 new Fills(new Fill(new PatternFill { PatternType = PatternValues.None }), new Fill(new PatternFill { PatternType = PatternValues.Gray125 })),
