@@ -1,6 +1,6 @@
 // Fills a workbook from a list, reads it back into a DataTable, writes that into a second workbook
 // and maps the second one to an XML file and its schema.
-// Usage: dotnet run --project example [xmlFile xsdFile]; the workbooks are written to the current folder.
+// Usage: dotnet run --project example [-- xmlFile xsdFile]; the workbooks are written to the current folder.
 using ALVOVIA.SpreadsheetLight.Extensions;
 using DocumentFormat.OpenXml.Spreadsheet;
 using SpreadsheetLight;
