@@ -133,13 +133,13 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
                 // row index
                 int rIdx = 0;
                 int cIdx = 0;
-                if (showColumnHeader && allSortedPropertyInfo.Count > 0)
+                if (allSortedPropertyInfo.Count > 0)
                 {
-                    rIdx++;
+                    if (showColumnHeader) rIdx++;
                     for (int c = 0; c < allSortedPropertyInfo.Count; c++)
                     {
                         cIdx++;
-                        document.SetCellValue(rIdx, cIdx, allSortedPropertyInfo[c].Name);
+                        if (showColumnHeader) document.SetCellValue(rIdx, cIdx, allSortedPropertyInfo[c].Name);
                         // The format is applied as a column style, so it covers the data cells
                         // written below in the same column.
                         if (!String.IsNullOrWhiteSpace(allSortedPropertyInfo[c].Format))
@@ -237,41 +237,34 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
         public static DataTable GetDataTable(this SLDocument document, bool containsColumnName = true)
         {
             var dt = new DataTable();
-            try
+            var stat = document.GetWorksheetStatistics();
+            for (int col = 1; col <= stat.EndColumnIndex; col++)
             {
-                var stat = document.GetWorksheetStatistics();
+                // A duplicate header text makes Columns.Add throw, and the exception reaches the
+                // caller; an empty one gets a default name.
+                if (containsColumnName) dt.Columns.Add(document.GetCellValueAsString(1, col).Trim());
+                else dt.Columns.Add($"Column{col}");
+            }
+
+            int r = 0;
+
+            int fromRowIndex = 1;
+            // With headers, data starts on row 2, so the header row is not read as data.
+            if (containsColumnName) fromRowIndex = 2;
+
+            for (int row = fromRowIndex; row <= stat.EndRowIndex; row++)
+            {
+                dt.Rows.Add();
+                r = 0;
                 for (int col = 1; col <= stat.EndColumnIndex; col++)
                 {
-                    // Duplicate or empty header texts make Columns.Add throw, which the catch
-                    // below swallows. The caller then gets a partial table.
-                    if (containsColumnName) dt.Columns.Add(document.GetCellValueAsString(1, col).Trim());
-                    else dt.Columns.Add($"Column{col}");
-                }
-
-                int r = 0;
-
-                int fromRowIndex = 1;
-                // With headers, data starts on row 2, so the header row is not read as data.
-                if (containsColumnName) fromRowIndex = 2;
-
-                for (int row = fromRowIndex; row <= stat.EndRowIndex; row++)
-                {
-                    dt.Rows.Add();
-                    r = 0;
-                    for (int col = 1; col <= stat.EndColumnIndex; col++)
-                    {
-                        // r is the 0-based DataTable column for 1-based worksheet column col, so
-                        // col 3 maps to r 2.
-                        dt.Rows[dt.Rows.Count - 1][r] = document.GetCellValueAsString(row, col).Trim();
-                        r++;
-                    }
+                    // r is the 0-based DataTable column for 1-based worksheet column col, so
+                    // col 3 maps to r 2.
+                    dt.Rows[dt.Rows.Count - 1][r] = document.GetCellValueAsString(row, col).Trim();
+                    r++;
                 }
             }
-            catch (Exception)
-            {
-            }
 
-            // Any failure while reading returns whatever was built so far instead of throwing.
             return dt;
         }
 

@@ -91,6 +91,13 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
             Assert.Equal("A1:C3", table.Reference.Value);
             Assert.Equal("TableStyleMedium2", table.TableStyleInfo.Name.Value);
             Assert.Null(table.AutoFilter);
+
+            var noHeader = new SLDocument();
+            noHeader.FillData(items, showColumnHeader: false);
+            using var noHeaderFile = SpreadsheetDocument.Open(SaveAs(noHeader), false);
+            var noHeaderStyle = noHeaderFile.WorkbookPart.WorkbookStylesPart.Stylesheet;
+            var firstBorn = noHeaderStyle.CellFormats.Elements<CellFormat>().ElementAt((int)Cells(noHeaderFile)["B1"].StyleIndex.Value).NumberFormatId.Value;
+            Assert.Equal("yyyy-MM-dd", noHeaderStyle.NumberingFormats.Elements<NumberingFormat>().Single(f => f.NumberFormatId == firstBorn).FormatCode);
         }
 
         [Fact]
@@ -151,6 +158,11 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
             var withoutHeader = saved.GetDataTable(false);
             Assert.Equal(new[] { "Column1", "Column2", "Column3" }, withoutHeader.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "Name", "Ada" }, withoutHeader.Rows.Cast<DataRow>().Select(r => r[0]));
+
+            var duplicateHeader = new SLDocument();
+            duplicateHeader.SetCellValue(1, 1, "Name");
+            duplicateHeader.SetCellValue(1, 2, "Name");
+            Assert.Throws<DuplicateNameException>(() => duplicateHeader.GetDataTable());
         }
     }
 }
