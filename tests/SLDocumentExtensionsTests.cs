@@ -41,6 +41,15 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
 
         internal static string Text(Cell cell) => cell.InlineString?.InnerText ?? cell.CellValue.Text;
 
+        internal static CellFormat Format(SpreadsheetDocument file, Cell cell) =>
+            file.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Elements<CellFormat>().ElementAt((int)cell.StyleIndex.Value);
+
+        internal static string FormatCode(SpreadsheetDocument file, Cell cell)
+        {
+            var id = Format(file, cell).NumberFormatId.Value;
+            return file.WorkbookPart.WorkbookStylesPart.Stylesheet.NumberingFormats.Elements<NumberingFormat>().Single(f => f.NumberFormatId == id).FormatCode;
+        }
+
         [Fact]
         public void SetCellValue_WritesEachTypeAsItsTypedCell()
         {
@@ -53,8 +62,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
             Assert.Equal(new[] { "text", "1", "65", "-5", "0.1", "12.5", "18446744073709551615", "46086" }, cells.Values.Select(Text));
             Assert.Equal(CellValues.InlineString, cells["A1"].DataType.Value);
             Assert.Equal(CellValues.Boolean, cells["B1"].DataType.Value);
-            var dateFormat = file.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.Elements<CellFormat>().ElementAt((int)cells["H1"].StyleIndex.Value);
-            Assert.Equal(14u, dateFormat.NumberFormatId.Value);
+            Assert.Equal(14u, Format(file, cells["H1"]).NumberFormatId.Value);
         }
 
         [Fact]
@@ -82,9 +90,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
             using var file = SpreadsheetDocument.Open(SaveAs(document), false);
             var cells = Cells(file);
             Assert.Equal(new[] { "Name", "Born", "Count", "Ada", "46086", "3", "Grace Hopper", "45659", "7" }, cells.Values.Select(Text));
-            var style = file.WorkbookPart.WorkbookStylesPart.Stylesheet;
-            var bornFormat = style.CellFormats.Elements<CellFormat>().ElementAt((int)cells["B3"].StyleIndex.Value).NumberFormatId.Value;
-            Assert.Equal("yyyy-MM-dd", style.NumberingFormats.Elements<NumberingFormat>().Single(f => f.NumberFormatId == bornFormat).FormatCode);
+            Assert.Equal("yyyy-MM-dd", FormatCode(file, cells["B3"]));
             var columns = Sheet(file).Worksheet.Descendants<Column>().ToDictionary(c => c.Min.Value, c => c.Width.Value);
             Assert.Equal(new Dictionary<uint, double> { [1] = "Grace Hopper".Length + 2, [2] = 15 }, columns);
             var table = Sheet(file).TableDefinitionParts.Single().Table;
@@ -95,9 +101,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions.Tests
             var noHeader = new SLDocument();
             noHeader.FillData(items, showColumnHeader: false);
             using var noHeaderFile = SpreadsheetDocument.Open(SaveAs(noHeader), false);
-            var noHeaderStyle = noHeaderFile.WorkbookPart.WorkbookStylesPart.Stylesheet;
-            var firstBorn = noHeaderStyle.CellFormats.Elements<CellFormat>().ElementAt((int)Cells(noHeaderFile)["B1"].StyleIndex.Value).NumberFormatId.Value;
-            Assert.Equal("yyyy-MM-dd", noHeaderStyle.NumberingFormats.Elements<NumberingFormat>().Single(f => f.NumberFormatId == firstBorn).FormatCode);
+            Assert.Equal("yyyy-MM-dd", FormatCode(noHeaderFile, Cells(noHeaderFile)["B1"]));
         }
 
         [Fact]
