@@ -103,11 +103,8 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
             if (rows?.Count > 0)
             {
                 // this part is for getting column index and format from class attribute
-                var type = typeof(SLColumnAttribute);
-                var pp = typeof(T).GetProperties();
-
                 //Load and sort property info
-                var allSortedPropertyInfo = pp
+                var allSortedPropertyInfo = typeof(T).GetProperties()
                     .Select(p =>
                     {
                         int iOrder = 9999;
@@ -115,12 +112,12 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
                         string colName = p.Name;
                         string format = "";
                         // attribute SLColumn
-                        if (Attribute.GetCustomAttribute(p, type) is SLColumnAttribute attrX)
+                        if (Attribute.GetCustomAttribute(p, typeof(SLColumnAttribute)) is SLColumnAttribute attribute)
                         {
-                            iOrder = attrX.Order;
-                            if (!String.IsNullOrWhiteSpace(attrX.Name)) colName = attrX.Name;
-                            if (!String.IsNullOrWhiteSpace(attrX.Format)) format = attrX.Format;
-                            width = attrX.Width;
+                            iOrder = attribute.Order;
+                            if (!String.IsNullOrWhiteSpace(attribute.Name)) colName = attribute.Name;
+                            if (!String.IsNullOrWhiteSpace(attribute.Format)) format = attribute.Format;
+                            width = attribute.Width;
                         }
 
                         // OrderBy is stable, so properties with equal Order keep their reflection
@@ -144,9 +141,9 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
                         // written below in the same column.
                         if (!String.IsNullOrWhiteSpace(allSortedPropertyInfo[c].Format))
                         {
-                            SLStyle sLStyle = document.CreateStyle();
-                            sLStyle.FormatCode = allSortedPropertyInfo[c].Format;
-                            document.SetColumnStyle(cIdx, sLStyle);
+                            SLStyle style = document.CreateStyle();
+                            style.FormatCode = allSortedPropertyInfo[c].Format;
+                            document.SetColumnStyle(cIdx, style);
                         }
                     }
                 }
