@@ -18,7 +18,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
         /// increasing and are never reset, and the updates are not synchronized.
         /// </summary>
         private static int RUNNING_SERIALNO = 1;
-        private static UInt32 COLUMN_SERIALNO = 10000;
+        private static UInt32 CELL_SERIALNO = 10000;
         private static UInt32 CONNECTION_ID = 1;
         private static UInt32 MAP_ID = 1;
 
@@ -69,7 +69,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
             xmlMap.ConnectionId = CONNECTION_ID++;
 
             // The XML file is parsed only to find its root element name, which names the map.
-            var rootElement = this.GetXmlDocument(xmlFile);
+            var rootElement = this.GetRootElement(xmlFile);
 
             // Connections
             ConnectionsPart connectionsPart1 = part.AddNewPart<ConnectionsPart>(this.GetId("rId"));
@@ -82,9 +82,8 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
             this.GenerateCustomXmlMappingsPart1Content(part, customXmlMappingsPart1, xsdFile, rootElement.Name.LocalName, xmlMap);
 
             // Post Processing
-            var MapInfoXml = part.CustomXmlMappingsPart.MapInfo.OuterXml;
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(MapInfoXml);
+            doc.LoadXml(part.CustomXmlMappingsPart.MapInfo.OuterXml);
             // MapInfo is round-tripped through XmlDocument so its root carries the default
             // spreadsheetml namespace attribute explicitly.
             if (doc.DocumentElement != null) doc.DocumentElement.SetAttribute("xmlns", "http://schemas.openxmlformats.org/spreadsheetml/2006/main");
@@ -101,16 +100,16 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
             {
                 // Cell ids come from the shared static counter starting at 10000, so ids stay
                 // distinct across calls within the process.
-                SingleXmlCell singleXmlCell1 = new SingleXmlCell() { Id = COLUMN_SERIALNO, CellReference = SLTool.ToCellReference(cell.RowIndex, cell.ColumnIndex), ConnectionId = xmlMap.ConnectionId };
+                SingleXmlCell singleXmlCell1 = new SingleXmlCell() { Id = CELL_SERIALNO, CellReference = SLTool.ToCellReference(cell.RowIndex, cell.ColumnIndex), ConnectionId = xmlMap.ConnectionId };
 
-                XmlCellProperties xmlCellProperties1 = new XmlCellProperties() { Id = (UInt32Value)1U, UniqueName = this.GetColumnXPathName(cell.XPath) };
+                XmlCellProperties xmlCellProperties1 = new XmlCellProperties() { Id = 1U, UniqueName = this.GetColumnXPathName(cell.XPath) };
                 XmlProperties xmlProperties1 = new XmlProperties() { MapId = xmlMap.MapId, XPath = cell.XPath, XmlDataType = cell.DataType };
 
                 xmlCellProperties1.Append(xmlProperties1);
                 singleXmlCell1.Append(xmlCellProperties1);
                 singleXmlCells1.Append(singleXmlCell1);
 
-                COLUMN_SERIALNO++;
+                CELL_SERIALNO++;
             }
 
             part.SingleXmlCells = singleXmlCells1;
@@ -126,11 +125,9 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
             return xpath;
         }
 
-        private XElement GetXmlDocument(string xmlFile)
+        private XElement GetRootElement(string xmlFile)
         {
-            var xml = File.ReadAllText(xmlFile);
-            var doc = XDocument.Parse(xml);
-            return doc.Root;
+            return XDocument.Parse(File.ReadAllText(xmlFile)).Root;
         }
 
         private void GenerateConnectionsPart1Content(ConnectionsPart connectionsPart1, string xmlFile, SLXmlMap xmlMap)
@@ -140,7 +137,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
 
             Connections connections1 = new Connections();
 
-            Connection connection1 = new Connection() { Id = xmlMap.ConnectionId, Name = fileName, Type = (UInt32Value)4U, RefreshedVersion = (ByteValue)0, Background = true};
+            Connection connection1 = new Connection() { Id = xmlMap.ConnectionId, Name = fileName, Type = 4U, RefreshedVersion = 0, Background = true};
 
             WebQueryProperties webQueryProperties1 = new WebQueryProperties() { XmlSource = true, SourceData = true, Url = xmlFile, HtmlTables = true, HtmlFormat = HtmlFormattingValues.All };
 
@@ -170,7 +167,7 @@ namespace ALVOVIA.SpreadsheetLight.Extensions
             Map map1 = new Map() { ID = xmlMap.MapId, Name = $"{rootElement}_Map", RootElement = rootElement, SchemaId = "Schema1",
                 ShowImportExportErrors = false, AutoFit = true, AppendData = false, PreserveAutoFilterState = true, PreserveFormat = true};
 
-            DataBinding dataBinding1 = new DataBinding() { FileBinding = true, ConnectionId = xmlMap.ConnectionId, DataBindingLoadMode = (UInt32Value)1U };
+            DataBinding dataBinding1 = new DataBinding() { FileBinding = true, ConnectionId = xmlMap.ConnectionId, DataBindingLoadMode = 1U };
 
             map1.Append(dataBinding1);
 
